@@ -34,6 +34,17 @@ namespace IxbeTia.Services.Auth
         /// </summary>
         public string CurrentUser => _currentUser;
 
+        // IAuthService, over the fields above: this service knows the user by email only.
+        public bool IsLoggedIn => IsAuthenticated();
+        public string CurrentEmail => _currentUser;
+        public string CurrentFirstName => _currentUser;
+        public string CurrentLastName => null;
+        public string CurrentImage => null;
+        public int CurrentUserId => 0;
+        public event EventHandler<bool> AuthenticationChanged;
+        public Task<string> GetAuthTokenAsync() => Task.FromResult(_authToken);
+        public Task<bool> LogoutAsync() { Logout(); return Task.FromResult(true); }
+
         /// <summary>
         /// Initializes a new instance of the AuthService class
         /// </summary>
