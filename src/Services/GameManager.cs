@@ -42,9 +42,10 @@ public class GameManager : IGameManager
                 var latestVersion = new Version(_latestVersion);
                 return currentVersion.CompareTo(latestVersion) < 0;
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException or ArgumentException or OverflowException)
             {
-                // If version strings don't follow a valid format, do a simple string comparison
+                // A version that doesn't parse, such as "Unknown" when the server can't be reached,
+                // takes a simple string comparison
                 return _installedVersion != _latestVersion;
             }
         }
