@@ -74,6 +74,18 @@ public class AuthTests : TestEnvironment
     }
 
     [Fact]
+    public async Task Next_start_without_the_server_removes_the_saved_token()
+    {
+        await SignedInAsync();
+        Environment.SetEnvironmentVariable("IXBETIA_API_URL", UnreachableUrl() + "/api/");
+
+        var next = new AuthService(new ApiService());
+
+        Assert.False(await next.CheckSavedTokenAsync());
+        Assert.Null(await next.GetAuthTokenAsync());
+    }
+
+    [Fact]
     public async Task Logout_leaves_no_saved_sign_in()
     {
         var auth = await SignedInAsync();

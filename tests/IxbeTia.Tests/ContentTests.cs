@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using IxbeTia.Extensions;
 using IxbeTia.Services;
 using IxbeTia.ViewModels;
 using Xunit;
@@ -47,6 +48,16 @@ public class ContentTests : TestEnvironment
         Assert.Empty(await content.GetUpdatesAsync());
         Assert.Empty(await content.GetCommunityItemsAsync());
         Assert.Null(await content.GetGameInfoAsync());
+    }
+
+    [Fact]
+    public void Card_dates_read_friendly_and_fall_back()
+    {
+        Assert.Equal("Nov. 30 2026", ((DateTime?)new DateTime(2026, 11, 30)).ToUserFriendlyDate());
+        Assert.Equal("N/A", ((DateTime?)null).ToUserFriendlyDate());
+        Assert.Equal("Dec. 1 2026", "2026-12-01".ToUserFriendlyDate());
+        Assert.Equal("N/A", " ".ToUserFriendlyDate());
+        Assert.Equal("next week", "next week".ToUserFriendlyDate());
     }
 
     [Fact]
