@@ -24,6 +24,7 @@ namespace IxbeTia
         private MainWindow? _mainWindow;
         private UIElement[]? _originalChildren;
         private Effect[]? _originalEffects;
+        private object[]? _originalBackgrounds;
 
         /// <summary>
         /// Creates an instance of the App class
@@ -220,6 +221,7 @@ namespace IxbeTia
             // child with its own previous effect, which RestoreMainContent relies on.
             _originalChildren = new UIElement[childCount];
             _originalEffects = new Effect[childCount];
+            _originalBackgrounds = new object[childCount];
 
             // Apply blur to all elements
             for (int i = 0; i < childCount; i++)
@@ -240,8 +242,9 @@ namespace IxbeTia
                     // Add semi-transparent overlay to darken content
                     if (child is Panel panel)
                     {
-                        // Alpha 100 of 255 is about 39% black. The previous brush is not saved,
-                        // and RestoreMainContent clears the local value instead.
+                        // Alpha 100 of 255 is about 39% black. The previous local value is saved
+                        // for RestoreMainContent.
+                        _originalBackgrounds[i] = panel.ReadLocalValue(Panel.BackgroundProperty);
                         panel.Background = new SolidColorBrush(Color.FromArgb(100, 0, 0, 0));
                     }
                 }
@@ -270,10 +273,17 @@ namespace IxbeTia
                             _originalChildren[i].Effect = _originalEffects[i];
                         }
 
-                        // Remove overlay
+                        // Remove overlay, putting back the panel's own background
                         if (_originalChildren[i] is Panel panel)
                         {
-                            panel.ClearValue(Panel.BackgroundProperty);
+                            if (_originalBackgrounds?[i] is { } background && background != DependencyProperty.UnsetValue)
+                            {
+                                panel.SetValue(Panel.BackgroundProperty, background);
+                            }
+                            else
+                            {
+                                panel.ClearValue(Panel.BackgroundProperty);
+                            }
                         }
                     }
                 }
@@ -299,6 +309,7 @@ namespace IxbeTia
             // Clear saved state
             _originalChildren = null;
             _originalEffects = null;
+            _originalBackgrounds = null;
         }
 
         /// <summary>

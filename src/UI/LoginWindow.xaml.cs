@@ -24,6 +24,8 @@ namespace IxbeTia.UI
 
             _authService = authService ?? throw new ArgumentNullException(nameof(authService));
             _loginCompletionSource = new TaskCompletionSource<bool>();
+            // Closing the window any other way than a sign-in counts as cancelled.
+            Closed += (s, e) => _loginCompletionSource.TrySetResult(false);
 
             // Set up window dragging
             MouseDown += (s, e) =>

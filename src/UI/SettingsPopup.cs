@@ -181,6 +181,13 @@ namespace IxbeTia.UI
             try
             {
                 ShowProgress("Moving game files");
+
+                // A destination inside the install folder would be deleted with the source below.
+                string sourceRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(sourcePath)) + Path.DirectorySeparatorChar;
+                if ((Path.TrimEndingDirectorySeparator(Path.GetFullPath(destinationPath)) + Path.DirectorySeparatorChar).StartsWith(sourceRoot, StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new InvalidOperationException("The new location cannot be inside the current game folder.");
+                }
                 
                 // Create the destination folder if it doesn't exist
                 if (!Directory.Exists(destinationPath))

@@ -1,6 +1,11 @@
 using System;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
+using IxbeTia.Configuration;
 using IxbeTia.Services;
+using IxbeTia.Services.Api;
+using IxbeTia.Services.Interfaces;
 using Xunit;
 
 namespace IxbeTia.Tests;
@@ -95,5 +100,40 @@ public class AuthTests : TestEnvironment
         Assert.False(auth.IsLoggedIn);
         Assert.Null(await auth.GetAuthTokenAsync());
         Assert.False(await new AuthService(new ApiService()).CheckSavedTokenAsync());
+    }
+
+    [Fact]
+    public async Task Api_key_service_logout_drops_the_token_it_held()
+    {
+        var auth = new Services.Auth.AuthService(new TokenReply(), new NoSettings(), new NoProfiles());
+        Assert.True(await auth.LoginAsync(Email, Password));
+
+        auth.Logout();
+
+        Assert.False(auth.IsAuthenticated());
+        Assert.Null(auth.AuthToken);
+    }
+
+    private sealed class TokenReply : IHttpClientService
+    {
+        public Task<HttpResponseMessage> PostAsync(string url, HttpContent content) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{\"success\":true,\"data\":{\"token\":\"t0k3n\"}}") });
+        public Task<HttpResponseMessage> GetAsync(string url) => throw new NotSupportedException();
+        public void SetAuthToken(string? token) { }
+        public void ResetAuth() { }
+    }
+
+    private sealed class NoSettings : ISettingsService
+    {
+        public void SecureCredentialsallowed(bool allowed) { }
+        public void SaveCredentials(string username, string token) { }
+        public (string? username, string? token) LoadCredentials() => (null, null);
+        public void ClearSavedCredentials() { }
+        public void ClearToken() { }
+    }
+
+    private sealed class NoProfiles : IProfileService
+    {
+        public Task CreateProfileAsync(string? id) => Task.CompletedTask;
     }
 }

@@ -180,6 +180,7 @@ namespace IxbeTia.Services.Auth
         public void Logout()
         {
             // Clear authentication
+            _authToken = null;
             _currentUser = null;
             
             // Reset the HTTP client
