@@ -205,6 +205,7 @@ namespace IxbeTia.Services
                 await _secureStorage.RemoveAsync(USER_FIRSTNAME_KEY);
                 await _secureStorage.RemoveAsync(USER_LASTNAME_KEY);
                 await _secureStorage.RemoveAsync(USER_PHONE_KEY);
+                await _secureStorage.RemoveAsync(USERNAME_KEY);
 
                 _apiService.ClearAuthHeader();
 

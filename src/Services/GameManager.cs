@@ -202,8 +202,14 @@ public class GameManager : IGameManager
             
             await Task.Run(() =>
             {
-                System.IO.Compression.ZipFile.ExtractToDirectory(tempZipPath, destinationPath, true);
-                File.Delete(tempZipPath);
+                try
+                {
+                    System.IO.Compression.ZipFile.ExtractToDirectory(tempZipPath, destinationPath, true);
+                }
+                finally
+                {
+                    File.Delete(tempZipPath);
+                }
             });
             
             var versionFilePath = Path.Combine(destinationPath, _versionFileName);
@@ -325,7 +331,7 @@ public class GameManager : IGameManager
             
             await Task.Run(() =>
             {
-                var process = new Process
+                using var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {

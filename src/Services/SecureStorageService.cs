@@ -108,6 +108,7 @@ internal class SecureStorageService
             }
             catch (Exception ex)
             {
+                throw;
             }
         });
     }

@@ -190,7 +190,7 @@ namespace IxbeTia.UI
             string username = email.Split('@')[0]; // Use email prefix as username
 
             // Validate inputs
-            if (string.IsNullOrEmpty(fullName) || string.IsNullOrEmpty(email) || 
+            if (string.IsNullOrWhiteSpace(fullName) || string.IsNullOrEmpty(email) || 
                 string.IsNullOrEmpty(password) || string.IsNullOrEmpty(confirmPassword) ||
                 string.IsNullOrEmpty(phoneNumber))
             {
@@ -198,8 +198,8 @@ namespace IxbeTia.UI
                 return;
             }
             
-            // Checks run in order (empty fields, mismatch, email format), and only the first
-            // failure is shown.
+            // Checks run in order (empty fields, mismatch, email format, phone format), and only the
+            // first failure is shown.
             if (password != confirmPassword)
             {
                 ShowError("Passwords do not match.", true);
@@ -209,6 +209,12 @@ namespace IxbeTia.UI
             if (!IsValidEmail(email))
             {
                 ShowError("Please enter a valid email address.", true);
+                return;
+            }
+
+            if (!IsValidPhoneNumber(phoneNumber))
+            {
+                ShowError("Please enter a valid phone number.", true);
                 return;
             }
             

@@ -152,7 +152,11 @@ namespace IxbeTia.UI
 
         private async void LogoutButton_Click(object sender, RoutedEventArgs e)
         {
-            await _authService.LogoutAsync();
+            if (!await _authService.LogoutAsync())
+            {
+                MessageBox.Show("The saved sign-in could not be removed.", "Log out", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             // A new instance finds no saved sign-in, so App.OnStartup shows the login window.
             Process.Start(Environment.ProcessPath!);

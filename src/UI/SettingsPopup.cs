@@ -106,7 +106,11 @@ namespace IxbeTia.UI
                     // No game installed, simply save the new path
                     await _gameManager.SaveGamePathAsync(dialog.FolderName);
                     InstallPathText.Text = dialog.FolderName;
-                    await _gameManager.CheckGameInstallationAsync();
+                    if (await _gameManager.CheckGameInstallationAsync())
+                    {
+                        // The folder already holds the game, so the popup shows it as installed.
+                        UpdateUI();
+                    }
                     // Returns early because the recheck has already run, so the check at the end
                     // is not repeated.
                     return;
@@ -298,6 +302,8 @@ namespace IxbeTia.UI
                             MessageBox.Show($"Could not delete all game files: {ex.Message}", 
                                 "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                         });
+                        // Rethrown so the uninstall is reported as failed and the popup stays open.
+                        throw;
                     }
                 });
 
@@ -344,7 +350,8 @@ namespace IxbeTia.UI
             // Start animation timer
             _animationTimer.Start();
             
-            // Reset progress bar and elements
+            // Reset progress bar and elements; the held value of the last animation is removed first
+            OperationProgressBar.BeginAnimation(ProgressBar.ValueProperty, null);
             OperationProgressBar.Value = 0;
             ProgressPercentText.Text = "0%";
         }
