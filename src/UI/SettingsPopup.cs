@@ -188,7 +188,8 @@ namespace IxbeTia.UI
 
                 // A destination inside the install folder would be deleted with the source below.
                 string sourceRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(sourcePath)) + Path.DirectorySeparatorChar;
-                if ((Path.TrimEndingDirectorySeparator(Path.GetFullPath(destinationPath)) + Path.DirectorySeparatorChar).StartsWith(sourceRoot, StringComparison.OrdinalIgnoreCase))
+                string destinationRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(destinationPath)) + Path.DirectorySeparatorChar;
+                if (destinationRoot.StartsWith(sourceRoot, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new InvalidOperationException("The new location cannot be inside the current game folder.");
                 }
