@@ -8,7 +8,7 @@ namespace IxbeTia.Configuration
         /// <summary>
         /// Allows or forbids keeping the credentials in secure storage
         /// </summary>
-        void SecureCredentialsallowed(bool allowed);
+        void SecureCredentialsAllowed(bool allowed);
 
         /// <summary>
         /// Saves the user's name and token for the next start

@@ -125,7 +125,7 @@ public class AuthTests : TestEnvironment
 
     private sealed class NoSettings : ISettingsService
     {
-        public void SecureCredentialsallowed(bool allowed) { }
+        public void SecureCredentialsAllowed(bool allowed) { }
         public void SaveCredentials(string username, string token) { }
         public (string? username, string? token) LoadCredentials() => (null, null);
         public void ClearSavedCredentials() { }

@@ -137,7 +137,7 @@ namespace IxbeTia.Services.Auth
                 _currentUser = email;
                 
                 // Save credentials
-                _settingsService.SecureCredentialsallowed(true);
+                _settingsService.SecureCredentialsAllowed(true);
                 // Persisted so CheckSavedTokenAsync can sign the user in on the next launch.
                 _settingsService.SaveCredentials(email, _authToken);
                 
@@ -380,7 +380,7 @@ namespace IxbeTia.Services.Auth
                 _currentUser = email;
                 
                 // Save credentials 
-                _settingsService.SecureCredentialsallowed(true);
+                _settingsService.SecureCredentialsAllowed(true);
                 _settingsService.SaveCredentials(email, _authToken);
                 
                 return true;
