@@ -68,11 +68,11 @@ namespace IxbeTia.Services.Interfaces
         /// </summary>
         /// <param name="email">User's email</param>
         /// <param name="password">User's password</param>
-        /// <param name="firstname">User's first name</param>
-        /// <param name="lastname">User's last name</param>
+        /// <param name="fullName">User's full name</param>
+        /// <param name="username">User's username</param>
         /// <param name="phoneNumber">User's phone number</param>
         /// <returns>True if registration was successful</returns>
-        Task<bool> RegisterAsync(string email, string password, string firstname, string lastname, string phoneNumber);
+        Task<bool> RegisterAsync(string email, string password, string fullName, string username, string phoneNumber);
     
         /// <summary>
         /// Gets the authentication token for API requests
