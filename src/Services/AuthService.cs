@@ -123,8 +123,7 @@ namespace IxbeTia.Services
 
         public async Task<string> GetAuthTokenAsync()
         {
-            var token = await _secureStorage.GetAsync(AUTH_TOKEN_KEY);
-            return token;
+            return await _secureStorage.GetAsync(AUTH_TOKEN_KEY);
         }
 
 

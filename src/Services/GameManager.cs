@@ -98,12 +98,10 @@ public class GameManager : IGameManager
             var versionFilePath = Path.Combine(_gameInstallPath, _versionFileName);
             if (File.Exists(versionFilePath))
             {
-                var installedVersion = await File.ReadAllTextAsync(versionFilePath);
-                _installedVersion = installedVersion;
+                _installedVersion = await File.ReadAllTextAsync(versionFilePath);
             }
             
-            var latestVersion = await GetLatestVersionAsync();
-            _latestVersion = latestVersion;
+            _latestVersion = await GetLatestVersionAsync();
 
             if (IsGameInstalled)
             {
@@ -231,7 +229,7 @@ public class GameManager : IGameManager
         catch (Exception ex)
         {
             Console.WriteLine($"Error downloading game: {ex.Message}");
-            GameStatusChanged?.Invoke(this, $"Download error: " + ex.Message);
+            GameStatusChanged?.Invoke(this, "Download error: " + ex.Message);
 
             return false;
         }
